@@ -36,7 +36,7 @@ namespace DalraLin
             catch (Exception caught)
             {
                 Console.WriteLine(caught.Message);
-                return (certificado.SerialNumber);
+                return ("");
             }
         }
 

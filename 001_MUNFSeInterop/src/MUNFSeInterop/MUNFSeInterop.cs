@@ -95,7 +95,10 @@ namespace MUNFSeInterop
             System.Security.Cryptography.X509Certificates.X509Certificate2 certificadoX509 = new System.Security.Cryptography.X509Certificates.X509Certificate2();
             DalraLin.Certificado cert = new DalraLin.Certificado();
             certificadoX509 = cert.BuscaNroSerie(serial);
-            assinatura.AssinarDocumento(conteudoXML, certificadoX509);
+            if (assinatura.AssinarDocumento(conteudoXML, certificadoX509) != 0)
+            {
+                return assinatura.mensagemResultado;
+            }
 
             
             return assinatura.XMLStringAssinado;

@@ -1,0 +1,43 @@
+using System.Security.Cryptography.X509Certificates;
+using System.Security.Cryptography.Xml;
+using System.Windows.Forms;
+using System.Xml;
+
+namespace Testes
+{
+    static class Auxiliar
+    {
+        // Instalado por stubs/certificado-teste.sh
+        public static X509Certificate2 CertificadoTeste()
+        {
+            X509Store store = new X509Store(StoreName.My, StoreLocation.CurrentUser);
+            store.Open(OpenFlags.ReadOnly);
+            X509Certificate2 certificado = store.Certificates.Find(X509FindType.FindBySubjectName, "MUNFSeInterop Teste", false)[0];
+            store.Close();
+            return certificado;
+        }
+
+        // Responde (OK) ao próximo diálogo modal aberto nesta thread
+        public static void ResponderDialogo()
+        {
+            Timer timer = new Timer();
+            timer.Interval = 300;
+            timer.Tick += (sender, e) =>
+            {
+                if (Application.OpenForms.Count > 0)
+                {
+                    timer.Stop();
+                    Application.OpenForms[Application.OpenForms.Count - 1].AcceptButton.PerformClick();
+                }
+            };
+            timer.Start();
+        }
+
+        public static bool AssinaturaConfere(XmlDocument documento)
+        {
+            SignedXml signedXml = new SignedXml(documento);
+            signedXml.LoadXml((XmlElement)documento.GetElementsByTagName("Signature", SignedXml.XmlDsigNamespaceUrl)[0]);
+            return signedXml.CheckSignature();
+        }
+    }
+}
