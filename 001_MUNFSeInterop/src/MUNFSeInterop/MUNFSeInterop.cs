@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Runtime.InteropServices;
+using System.Xml;
 
 namespace MUNFSeInterop
 {
@@ -80,7 +82,37 @@ namespace MUNFSeInterop
         public string ValidarXML(string conteudoXML, string diretorioSchemas, out Retorno codRetorno)
         {
             codRetorno = Retorno.Sucesso;
-            return "Funcionou";
+            string errosValidacao = "";
+
+            try
+            {
+                XmlReaderSettings configuracao = new XmlReaderSettings();
+                configuracao.ValidationType = ValidationType.Schema;
+                configuracao.Schemas.Add(null, diretorioSchemas);
+                configuracao.ValidationEventHandler += (sender, e) =>
+                {
+                    errosValidacao += "Linha " + e.Exception.LineNumber + ", posição " + e.Exception.LinePosition + ": " + e.Message + Environment.NewLine;
+                };
+
+                using (XmlReader leitor = XmlReader.Create(new StringReader(conteudoXML), configuracao))
+                {
+                    while (leitor.Read())
+                    {
+                    }
+                }
+            }
+            catch (Exception caught)
+            {
+                codRetorno = Retorno.Falha;
+                return "Erro: Ao validar o XML - " + caught.Message;
+            }
+
+            if (errosValidacao != "")
+            {
+                codRetorno = Retorno.ErroValidacaoXml;
+                return "Erro: XML inválido segundo o schema" + Environment.NewLine + errosValidacao;
+            }
+            return "Validação realizada com sucesso";
         }
 
         ///
