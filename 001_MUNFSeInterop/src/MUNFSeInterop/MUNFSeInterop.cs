@@ -152,8 +152,8 @@ namespace MUNFSeInterop
         /// <param name="codRetorno">Codigo de retorno de sucesso ou falha.</param>
         public string EnviarRequisicao(TipoServico servico, string URLWebServices, string cabecalhoXML, string conteudoXMLAssinado, string proxy_server, string proxy_port, string proxy_user, string proxy_pwd, string proxy_domain, out Retorno codRetorno)
         {
-            codRetorno = Retorno.Sucesso;
-            return "Funcionou";
+            RequisicaoWebService requisicao = new RequisicaoWebService();
+            return requisicao.Enviar(servico, URLWebServices, cabecalhoXML, conteudoXMLAssinado, proxy_server, proxy_port, proxy_user, proxy_pwd, proxy_domain, out codRetorno);
         }
 
         public void Dispose()
