@@ -1,3 +1,5 @@
+using System;
+using System.IO;
 using System.Security.Cryptography.X509Certificates;
 using System.Security.Cryptography.Xml;
 using System.Windows.Forms;
@@ -7,6 +9,12 @@ namespace Testes
 {
     static class Auxiliar
     {
+        // Arquivos copiados para a pasta dos testes (o lote e o schema de exemplo/, o ServidorNFSe.exe)
+        public static string Caminho(string arquivo)
+        {
+            return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, arquivo);
+        }
+
         // Instalado por stubs/certificado-teste.sh
         public static X509Certificate2 CertificadoTeste()
         {

@@ -1,4 +1,3 @@
-using System;
 using System.Diagnostics;
 using System.IO;
 using System.Net;
@@ -24,7 +23,7 @@ namespace Testes
         public void EnviarRequisicaoDevolveARespostaDoWebService()
         {
             string url = UrlLivre();
-            ProcessStartInfo inicio = new ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ServidorNFSe.exe") + "\" " + url);
+            ProcessStartInfo inicio = new ProcessStartInfo("mono", "\"" + Auxiliar.Caminho("ServidorNFSe.exe") + "\" " + url);
             inicio.UseShellExecute = false;
             inicio.RedirectStandardOutput = true;
             using (Process servidor = Process.Start(inicio))
@@ -33,7 +32,7 @@ namespace Testes
                 {
                     servidor.StandardOutput.ReadLine();
                     MUNFSeInterop.MUNFSeInterop nfse = new MUNFSeInterop.MUNFSeInterop();
-                    string lote = nfse.AssinarXML(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "lote.xml")), Auxiliar.CertificadoTeste().SerialNumber, "LoteRps");
+                    string lote = nfse.AssinarXML(File.ReadAllText(Auxiliar.Caminho("lote.xml")), Auxiliar.CertificadoTeste().SerialNumber, "LoteRps");
 
                     Retorno codRetorno;
                     string resposta = nfse.EnviarRequisicao(TipoServico.RECEPCAO_PROCESSAMENTO_LOTE_RPS, url, "<cabecalho/>", lote, "", "", "", "", "", out codRetorno);

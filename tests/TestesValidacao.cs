@@ -1,4 +1,3 @@
-using System;
 using System.IO;
 using MUNFSeInterop;
 using Xunit;
@@ -7,8 +6,8 @@ namespace Testes
 {
     public class TestesValidacao
     {
-        static readonly string Exemplo = File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "lote.xml"));
-        static readonly string Schema = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "lote.xsd");
+        static readonly string Exemplo = File.ReadAllText(Auxiliar.Caminho("lote.xml"));
+        static readonly string Schema = Auxiliar.Caminho("lote.xsd");
 
         [Fact]
         public void ValidarXMLAceitaOExemplo()
@@ -34,7 +33,7 @@ namespace Testes
         public void ValidarXMLSemSchemaFalha()
         {
             Retorno codRetorno;
-            new MUNFSeInterop.MUNFSeInterop().ValidarXML(Exemplo, Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "inexistente.xsd"), out codRetorno);
+            new MUNFSeInterop.MUNFSeInterop().ValidarXML(Exemplo, Auxiliar.Caminho("inexistente.xsd"), out codRetorno);
 
             Assert.Equal(Retorno.Falha, codRetorno);
         }
