@@ -25,8 +25,8 @@ namespace Testes
             return certificado;
         }
 
-        // Responde (OK) ao próximo diálogo modal aberto nesta thread
-        public static void ResponderDialogo()
+        // Responde (OK, ou Cancelar) ao próximo diálogo modal aberto nesta thread
+        public static void ResponderDialogo(bool aceitar = true)
         {
             Timer timer = new Timer();
             timer.Interval = 300;
@@ -35,7 +35,8 @@ namespace Testes
                 if (Application.OpenForms.Count > 0)
                 {
                     timer.Stop();
-                    Application.OpenForms[Application.OpenForms.Count - 1].AcceptButton.PerformClick();
+                    Form dialogo = Application.OpenForms[Application.OpenForms.Count - 1];
+                    (aceitar ? dialogo.AcceptButton : dialogo.CancelButton).PerformClick();
                 }
             };
             timer.Start();

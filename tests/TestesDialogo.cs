@@ -20,6 +20,14 @@ namespace Testes
         }
 
         [Fact]
+        public void SelecionarCertificadoCanceladoDevolveSerialVazio()
+        {
+            Auxiliar.ResponderDialogo(false);
+
+            Assert.Equal("", new MUNFSeInterop.MUNFSeInterop().SelecionarCertificado(""));
+        }
+
+        [Fact]
         public void AssinarTagComIdReferenciaOId()
         {
             AssinaturaDigital assinatura = new AssinaturaDigital();
