@@ -5,6 +5,9 @@ using System.Security.Cryptography.Xml;
 using System.Windows.Forms;
 using System.Xml;
 
+// Um teste põe no repositório um segundo certificado com o assunto do de teste: nenhum outro roda junto
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Testes
 {
     static class Auxiliar

@@ -1,4 +1,8 @@
+using System.Diagnostics;
+using System.IO;
+using System.Security.Cryptography.X509Certificates;
 using System.Xml;
+using DalraLin;
 using Xunit;
 
 namespace Testes
@@ -26,6 +30,31 @@ namespace Testes
             string resultado = nfse.AssinarXML("<LoteRps Id=\"lote1\"/>", "0123456789", "LoteRps");
 
             Assert.StartsWith("Erro: Problema ao acessar o certificado digital", resultado);
+        }
+
+        [Fact]
+        public void AssinarDocumentoUsaOCertificadoDadoEntreOsDeMesmoAssunto()
+        {
+            // Outro certificado (o vencido, ou o renovado) com o mesmo assunto do de teste e sem chave privada
+            string arquivo = Path.GetTempFileName();
+            Process.Start(new ProcessStartInfo("openssl", "req -x509 -newkey rsa:2048 -nodes -keyout /dev/null -days 1 -subj \"/CN=MUNFSeInterop Teste/O=DalraLin/C=BR\" -out " + arquivo) { UseShellExecute = false, RedirectStandardError = true }).WaitForExit();
+            X509Certificate2 outro = new X509Certificate2(arquivo);
+            X509Store store = new X509Store(StoreName.My, StoreLocation.CurrentUser);
+            store.Open(OpenFlags.ReadWrite);
+            store.Add(outro);
+            try
+            {
+                AssinaturaDigital assinatura = new AssinaturaDigital();
+
+                Assert.Equal(0, assinatura.AssinarDocumento("<LoteRps Id=\"lote1\"/>", Auxiliar.CertificadoTeste()));
+                Assert.Equal(7, assinatura.AssinarDocumento("<LoteRps Id=\"lote1\"/>", outro));
+            }
+            finally
+            {
+                store.Remove(outro);
+                store.Close();
+                File.Delete(arquivo);
+            }
         }
     }
 }

@@ -24,13 +24,13 @@ namespace DalraLin
                 string serNumCert = "";
                 if (X509Cert != null)
                 {
-                    serNumCert = X509Cert.Subject.ToString();
+                    serNumCert = X509Cert.SerialNumber;
                 }
                 X509Certificate2 certificado = new X509Certificate2();
                 X509Store st = new X509Store(StoreName.My, StoreLocation.CurrentUser);
                 st.Open(OpenFlags.OpenExistingOnly);
                 X509Certificate2Collection certificados = st.Certificates;
-                X509Certificate2Collection certificadosFiltro = certificados.Find(X509FindType.FindBySubjectDistinguishedName, serNumCert, false);
+                X509Certificate2Collection certificadosFiltro = certificados.Find(X509FindType.FindBySerialNumber, serNumCert, false);
                 if (certificadosFiltro.Count == 0)
                 {
                     flagErro = 2;
@@ -131,13 +131,13 @@ namespace DalraLin
                 string serNumCert = "";
                 if (X509Cert != null)
                 {
-                    serNumCert = X509Cert.Subject.ToString();
+                    serNumCert = X509Cert.SerialNumber;
                 }
                 X509Certificate2 certificado = new X509Certificate2();
                 X509Store st = new X509Store(StoreName.My, StoreLocation.CurrentUser);
                 st.Open(OpenFlags.OpenExistingOnly);
                 X509Certificate2Collection certificados = st.Certificates;
-                X509Certificate2Collection certificadosFiltro = certificados.Find(X509FindType.FindBySubjectDistinguishedName, serNumCert, false);
+                X509Certificate2Collection certificadosFiltro = certificados.Find(X509FindType.FindBySerialNumber, serNumCert, false);
                 if (certificadosFiltro.Count == 0)
                 {
                     flagErro = 2;
