@@ -28,8 +28,8 @@ namespace Testes
             return certificado;
         }
 
-        // Responde (OK, ou Cancelar) ao próximo diálogo modal aberto nesta thread
-        public static void ResponderDialogo(bool aceitar = true)
+        // Responde (OK, ou Cancelar) ao próximo diálogo modal aberto nesta thread; o timer para ao responder
+        public static Timer ResponderDialogo(bool aceitar = true)
         {
             Timer timer = new Timer();
             timer.Interval = 300;
@@ -43,6 +43,7 @@ namespace Testes
                 }
             };
             timer.Start();
+            return timer;
         }
 
         public static bool AssinaturaConfere(XmlDocument documento)

@@ -1,3 +1,4 @@
+using System.Windows.Forms;
 using System.Xml;
 using DalraLin;
 using Xunit;
@@ -28,13 +29,16 @@ namespace Testes
         }
 
         [Fact]
-        public void AssinarTagComIdReferenciaOId()
+        public void AssinarTagComIdReferenciaOIdSemAbrirDialogo()
         {
             AssinaturaDigital assinatura = new AssinaturaDigital();
 
-            Auxiliar.ResponderDialogo();
+            Timer resposta = Auxiliar.ResponderDialogo();
             int codigo = assinatura.Assinar("<EnviarLoteRpsEnvio><LoteRps Id=\"lote1\"><NumeroLote>1</NumeroLote></LoteRps></EnviarLoteRpsEnvio>", "LoteRps", Auxiliar.CertificadoTeste());
+            bool semDialogo = resposta.Enabled;
+            resposta.Stop();
 
+            Assert.True(semDialogo);
             Assert.Equal(0, codigo);
             XmlDocument documento = assinatura.XMLDocAssinado;
             Assert.Equal("#lote1", documento.GetElementsByTagName("Reference", "http://www.w3.org/2000/09/xmldsig#")[0].Attributes["URI"].Value);

@@ -87,8 +87,6 @@ namespace DalraLin
                                 signedXML.KeyInfo = keyInfo;
                                 signedXML.ComputeSignature();
 
-                                MessageBox.Show("ComputeSignature", "My Application", MessageBoxButtons.OKCancel, MessageBoxIcon.Asterisk);
-
                                 XmlElement xmlDigitalSignature = signedXML.GetXml();
                                 xmlDocument.DocumentElement.AppendChild(xmlDocument.ImportNode(xmlDigitalSignature, true));
 
