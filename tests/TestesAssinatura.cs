@@ -10,15 +10,16 @@ namespace Testes
     public class TestesAssinatura
     {
         [Fact]
-        public void AssinarXMLAssinaODocumentoSemAcentos()
+        public void AssinarXMLAssinaATagSemAcentos()
         {
             MUNFSeInterop.MUNFSeInterop nfse = new MUNFSeInterop.MUNFSeInterop();
 
-            string assinado = nfse.AssinarXML("<LoteRps Id=\"lote1\"><Discriminacao>Serviço de manutenção</Discriminacao></LoteRps>", Auxiliar.CertificadoTeste().SerialNumber, "LoteRps");
+            string assinado = nfse.AssinarXML("<EnviarLoteRpsEnvio><LoteRps Id=\"lote1\"><Discriminacao>Serviço de manutenção</Discriminacao></LoteRps></EnviarLoteRpsEnvio>", Auxiliar.CertificadoTeste().SerialNumber, "LoteRps");
 
             XmlDocument documento = new XmlDocument();
             documento.LoadXml(assinado);
             Assert.True(Auxiliar.AssinaturaConfere(documento));
+            Assert.Equal("#lote1", documento.GetElementsByTagName("Reference", "http://www.w3.org/2000/09/xmldsig#")[0].Attributes["URI"].Value);
             Assert.Equal("Servico de manutencao", documento.GetElementsByTagName("Discriminacao")[0].InnerText);
         }
 

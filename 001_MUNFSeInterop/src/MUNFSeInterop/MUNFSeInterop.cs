@@ -127,7 +127,7 @@ namespace MUNFSeInterop
             System.Security.Cryptography.X509Certificates.X509Certificate2 certificadoX509 = new System.Security.Cryptography.X509Certificates.X509Certificate2();
             DalraLin.Certificado cert = new DalraLin.Certificado();
             certificadoX509 = cert.BuscaNroSerie(serial);
-            if (assinatura.AssinarDocumento(conteudoXML, certificadoX509) != 0)
+            if (assinatura.Assinar(DalraLin.AssinaturaDigital.RemoverAcentos(conteudoXML), tagAssinar, certificadoX509) != 0)
             {
                 return assinatura.mensagemResultado;
             }
