@@ -40,6 +40,7 @@ namespace Testes
             string arquivo = Path.GetTempFileName();
             Process.Start(new ProcessStartInfo("openssl", "req -x509 -newkey rsa:2048 -nodes -keyout /dev/null -days 1 -subj \"/CN=MUNFSeInterop Teste/O=DalraLin/C=BR\" -out " + arquivo) { UseShellExecute = false, RedirectStandardError = true }).WaitForExit();
             X509Certificate2 outro = new X509Certificate2(arquivo);
+            X509Certificate2 escolhido = Auxiliar.CertificadoTeste();
             X509Store store = new X509Store(StoreName.My, StoreLocation.CurrentUser);
             store.Open(OpenFlags.ReadWrite);
             store.Add(outro);
@@ -47,7 +48,7 @@ namespace Testes
             {
                 AssinaturaDigital assinatura = new AssinaturaDigital();
 
-                Assert.Equal(0, assinatura.AssinarDocumento("<LoteRps Id=\"lote1\"/>", Auxiliar.CertificadoTeste()));
+                Assert.Equal(0, assinatura.AssinarDocumento("<LoteRps Id=\"lote1\"/>", escolhido));
                 Assert.Equal(7, assinatura.AssinarDocumento("<LoteRps Id=\"lote1\"/>", outro));
             }
             finally
