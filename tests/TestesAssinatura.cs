@@ -34,7 +34,7 @@ namespace Testes
         }
 
         [Fact]
-        public void AssinarDocumentoUsaOCertificadoDadoEntreOsDeMesmoAssunto()
+        public void AssinarUsaOCertificadoDadoEntreOsDeMesmoAssunto()
         {
             // Outro certificado (o vencido, ou o renovado) com o mesmo assunto do de teste e sem chave privada
             string arquivo = Path.GetTempFileName();
@@ -50,6 +50,8 @@ namespace Testes
 
                 Assert.Equal(0, assinatura.AssinarDocumento("<LoteRps Id=\"lote1\"/>", escolhido));
                 Assert.Equal(7, assinatura.AssinarDocumento("<LoteRps Id=\"lote1\"/>", outro));
+                Assert.Equal(0, assinatura.Assinar("<LoteRps Id=\"lote1\"/>", "LoteRps", escolhido));
+                Assert.Equal(7, assinatura.Assinar("<LoteRps Id=\"lote1\"/>", "LoteRps", outro));
             }
             finally
             {
