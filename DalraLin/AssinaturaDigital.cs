@@ -39,7 +39,6 @@ namespace DalraLin
                 else
                 {
                     certificado = certificadosFiltro[0];
-                    string chavePrivada = certificado.GetKeyAlgorithm().ToString();
 
                     XmlDocument xmlDocument = new XmlDocument();
                     xmlDocument.PreserveWhitespace = false;
@@ -90,8 +89,6 @@ namespace DalraLin
                                 XmlElement xmlDigitalSignature = signedXML.GetXml();
                                 xmlDocument.DocumentElement.AppendChild(xmlDocument.ImportNode(xmlDigitalSignature, true));
 
-                                XMLDoc = new XmlDocument();
-                                XMLDoc.PreserveWhitespace = false;
                                 XMLDoc = xmlDocument;
                             }
                             catch (Exception caught)
@@ -144,7 +141,6 @@ namespace DalraLin
                 else
                 {
                     certificado = certificadosFiltro[0];
-                    string chavePrivada = certificado.GetKeyAlgorithm().ToString();
 
                     XmlDocument xmlDocument = new XmlDocument();
                     xmlDocument.PreserveWhitespace = false;
@@ -173,8 +169,6 @@ namespace DalraLin
                         XmlElement xmlDigitalSignature = signedXML.GetXml();
                         xmlDocument.DocumentElement.AppendChild(xmlDocument.ImportNode(xmlDigitalSignature, true));
 
-                        XMLDoc = new XmlDocument();
-                        XMLDoc.PreserveWhitespace = false;
                         XMLDoc = xmlDocument;
                     }
                     catch (Exception caught)

@@ -124,9 +124,8 @@ namespace MUNFSeInterop
         public string AssinarXML(string conteudoXML, string serial, string tagAssinar)
         {
             DalraLin.AssinaturaDigital assinatura = new DalraLin.AssinaturaDigital();
-            System.Security.Cryptography.X509Certificates.X509Certificate2 certificadoX509 = new System.Security.Cryptography.X509Certificates.X509Certificate2();
             DalraLin.Certificado cert = new DalraLin.Certificado();
-            certificadoX509 = cert.BuscaNroSerie(serial);
+            System.Security.Cryptography.X509Certificates.X509Certificate2 certificadoX509 = cert.BuscaNroSerie(serial);
             if (assinatura.Assinar(DalraLin.AssinaturaDigital.RemoverAcentos(conteudoXML), tagAssinar, certificadoX509) != 0)
             {
                 return assinatura.mensagemResultado;
