@@ -23,7 +23,7 @@ namespace DalraLin
                 if (collection3.Count == 0)
                 {
                     certificado.Reset();
-                    Console.WriteLine("Nenhum certificado escolhido", "Atenção");
+                    Console.WriteLine("Nenhum certificado escolhido");
                 }
                 else
                 {
@@ -60,7 +60,7 @@ namespace DalraLin
                     if (collection3.Count == 0)
                     {
                         certificado.Reset();
-                        Console.WriteLine("Nenhum certificado escolhido", "Atenção");
+                        Console.WriteLine("Nenhum certificado escolhido");
                     }
                     else
                     {
@@ -72,7 +72,7 @@ namespace DalraLin
                     X509Certificate2Collection collection3 = collection2.Find(X509FindType.FindBySubjectDistinguishedName, Nome, false);
                     if (collection3.Count == 0)
                     {
-                        Console.WriteLine("Nenhum certificado válido foi encontrado com o nome informado: " + Nome, "Atenção");
+                        Console.WriteLine("Nenhum certificado válido foi encontrado com o nome informado: " + Nome);
                         certificado.Reset();
                     }
                     else
@@ -111,7 +111,7 @@ namespace DalraLin
                     if (collection3.Count == 0)
                     {
                         certificado.Reset();
-                        Console.WriteLine("Nenhum certificado válido foi encontrado com o número de série informado: " + NroSerie, "Atenção");
+                        Console.WriteLine("Nenhum certificado válido foi encontrado com o número de série informado: " + NroSerie);
                     }
                     else
                     {
@@ -124,7 +124,7 @@ namespace DalraLin
                     if (collection3.Count == 0)
                     {
                         certificado.Reset();
-                        Console.WriteLine("Nenhum certificado válido foi encontrado com o número de série informado: " + NroSerie, "Atenção");
+                        Console.WriteLine("Nenhum certificado válido foi encontrado com o número de série informado: " + NroSerie);
                     }
                     else
                     {
