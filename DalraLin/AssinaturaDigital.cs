@@ -14,7 +14,7 @@ namespace DalraLin
         private string msgResultado;
         private XmlDocument XMLDoc;
 
-        public int Assinar(string XMLString, string RefUri, X509Certificate2 X509Cert)
+        public int Assinar(string XMLString, string tagAssinar, X509Certificate2 X509Cert)
         {
             int flagErro = 0;
             msgResultado = "Assinatura realizada com sucesso";
@@ -47,16 +47,16 @@ namespace DalraLin
                     try
                     {
                         xmlDocument.LoadXml(XMLString);
-                        int elementoEncontrado = xmlDocument.GetElementsByTagName(RefUri).Count;
+                        int elementoEncontrado = xmlDocument.GetElementsByTagName(tagAssinar).Count;
                         if (elementoEncontrado == 0)
                         {
                             flagErro = 4;
-                            msgResultado = "A tag de assinatura " + RefUri.Trim() + " inexiste";
+                            msgResultado = "A tag de assinatura " + tagAssinar.Trim() + " inexiste";
                         }
                         else if (elementoEncontrado > 1)
                         {
                             flagErro = 5;
-                            msgResultado = "A tag de assinatura " + RefUri.Trim() + " não é unica";
+                            msgResultado = "A tag de assinatura " + tagAssinar.Trim() + " não é unica";
                         }
                         else
                         {
@@ -65,21 +65,21 @@ namespace DalraLin
                                 SignedXml signedXML = new SignedXml(xmlDocument);
                                 signedXML.SigningKey = certificado.PrivateKey;
 
-                                Reference refam = new Reference();
-                                XmlAttributeCollection _Uri = xmlDocument.GetElementsByTagName(RefUri).Item(0).Attributes;
-                                foreach (XmlAttribute _atributo in _Uri)
+                                Reference referencia = new Reference();
+                                XmlAttributeCollection atributos = xmlDocument.GetElementsByTagName(tagAssinar).Item(0).Attributes;
+                                foreach (XmlAttribute atributo in atributos)
                                 {
-                                    if (_atributo.Name == "Id")
+                                    if (atributo.Name == "Id")
                                     {
-                                        refam.Uri = "#" + _atributo.InnerText;
+                                        referencia.Uri = "#" + atributo.InnerText;
                                     }
                                 }
 
                                 XmlDsigEnvelopedSignatureTransform env = new XmlDsigEnvelopedSignatureTransform();
-                                refam.AddTransform(env);
+                                referencia.AddTransform(env);
                                 XmlDsigC14NTransform c14n = new XmlDsigC14NTransform();
-                                refam.AddTransform(c14n);
-                                signedXML.AddReference(refam);
+                                referencia.AddTransform(c14n);
+                                signedXML.AddReference(referencia);
 
                                 KeyInfo keyInfo = new KeyInfo();
                                 keyInfo.AddClause(new KeyInfoX509Data(certificado));
@@ -154,12 +154,12 @@ namespace DalraLin
                         SignedXml signedXML = new SignedXml(xmlDocument);
                         signedXML.SigningKey = certificado.PrivateKey;
 
-                        Reference refam = new Reference();
-                        refam.Uri = "";
+                        Reference referencia = new Reference();
+                        referencia.Uri = "";
                         XmlDsigEnvelopedSignatureTransform env = new XmlDsigEnvelopedSignatureTransform();
-                        refam.AddTransform(env);
+                        referencia.AddTransform(env);
 
-                        signedXML.AddReference(refam);
+                        signedXML.AddReference(referencia);
 
                         KeyInfo keyInfo = new KeyInfo();
                         keyInfo.AddClause(new KeyInfoX509Data(certificado));
