@@ -15,19 +15,19 @@ namespace DalraLin
             {
                 X509Store store = new X509Store("MY", StoreLocation.CurrentUser);
                 store.Open(OpenFlags.OpenExistingOnly);
-                X509Certificate2Collection collection = store.Certificates;
-                X509Certificate2Collection collection1 = collection.Find(X509FindType.FindByTimeValid, DateTime.Now, false);                               // Válidos
-                X509Certificate2Collection collection2 = collection1.Find(X509FindType.FindByKeyUsage, X509KeyUsageFlags.DigitalSignature, false);
-                X509Certificate2Collection collection3 = X509Certificate2UI.SelectFromCollection(collection2, "Certificado(s) Digital(is) disponível(is)",
+                X509Certificate2Collection certificados = store.Certificates;
+                X509Certificate2Collection certificadosValidos = certificados.Find(X509FindType.FindByTimeValid, DateTime.Now, false);                               // Válidos
+                X509Certificate2Collection certificadosAssinatura = certificadosValidos.Find(X509FindType.FindByKeyUsage, X509KeyUsageFlags.DigitalSignature, false);
+                X509Certificate2Collection certificadosEscolhidos = X509Certificate2UI.SelectFromCollection(certificadosAssinatura, "Certificado(s) Digital(is) disponível(is)",
                                                             "Selecione o Certificado Digital para uso no aplicativo", X509SelectionFlag.SingleSelection);
-                if (collection3.Count == 0)
+                if (certificadosEscolhidos.Count == 0)
                 {
                     certificado.Reset();
                     Console.WriteLine("Nenhum certificado escolhido");
                 }
                 else
                 {
-                    certificado = collection3[0];
+                    certificado = certificadosEscolhidos[0];
                 }
                 store.Close();
 
@@ -50,34 +50,34 @@ namespace DalraLin
             {
                 X509Store store = new X509Store("MY", StoreLocation.CurrentUser);
                 store.Open(OpenFlags.OpenExistingOnly);
-                X509Certificate2Collection collection = store.Certificates;
-                X509Certificate2Collection collection1 = collection.Find(X509FindType.FindByTimeValid, DateTime.Now, false);                               // Válidos
-                X509Certificate2Collection collection2 = collection1.Find(X509FindType.FindByKeyUsage, X509KeyUsageFlags.DigitalSignature, false);
+                X509Certificate2Collection certificados = store.Certificates;
+                X509Certificate2Collection certificadosValidos = certificados.Find(X509FindType.FindByTimeValid, DateTime.Now, false);                               // Válidos
+                X509Certificate2Collection certificadosAssinatura = certificadosValidos.Find(X509FindType.FindByKeyUsage, X509KeyUsageFlags.DigitalSignature, false);
                 if (Nome == "")
                 {
-                    X509Certificate2Collection collection3 = X509Certificate2UI.SelectFromCollection(collection2, "Certificado(s) Digital(is) disponível(is)",
+                    X509Certificate2Collection certificadosEscolhidos = X509Certificate2UI.SelectFromCollection(certificadosAssinatura, "Certificado(s) Digital(is) disponível(is)",
                                                                 "Selecione o Certificado Digital para uso no aplicativo", X509SelectionFlag.SingleSelection);
-                    if (collection3.Count == 0)
+                    if (certificadosEscolhidos.Count == 0)
                     {
                         certificado.Reset();
                         Console.WriteLine("Nenhum certificado escolhido");
                     }
                     else
                     {
-                        certificado = collection3[0];
+                        certificado = certificadosEscolhidos[0];
                     }
                 }
                 else
                 {
-                    X509Certificate2Collection collection3 = collection2.Find(X509FindType.FindBySubjectDistinguishedName, Nome, false);
-                    if (collection3.Count == 0)
+                    X509Certificate2Collection certificadosEncontrados = certificadosAssinatura.Find(X509FindType.FindBySubjectDistinguishedName, Nome, false);
+                    if (certificadosEncontrados.Count == 0)
                     {
                         Console.WriteLine("Nenhum certificado válido foi encontrado com o nome informado: " + Nome);
                         certificado.Reset();
                     }
                     else
                     {
-                        certificado = collection3[0];
+                        certificado = certificadosEncontrados[0];
                     }
                 }
                 store.Close();
@@ -101,34 +101,34 @@ namespace DalraLin
             {
                 X509Store store = new X509Store("MY", StoreLocation.CurrentUser);
                 store.Open(OpenFlags.OpenExistingOnly);
-                X509Certificate2Collection collection = store.Certificates;
-                X509Certificate2Collection collection1 = collection.Find(X509FindType.FindByTimeValid, DateTime.Now, true);                               // Válidos
-                X509Certificate2Collection collection2 = collection1.Find(X509FindType.FindByKeyUsage, X509KeyUsageFlags.DigitalSignature, true);
+                X509Certificate2Collection certificados = store.Certificates;
+                X509Certificate2Collection certificadosValidos = certificados.Find(X509FindType.FindByTimeValid, DateTime.Now, true);                               // Válidos
+                X509Certificate2Collection certificadosAssinatura = certificadosValidos.Find(X509FindType.FindByKeyUsage, X509KeyUsageFlags.DigitalSignature, true);
                 if (NroSerie == "")
                 {
-                    X509Certificate2Collection collection3 = X509Certificate2UI.SelectFromCollection(collection2, "Certificados Digitais",
+                    X509Certificate2Collection certificadosEscolhidos = X509Certificate2UI.SelectFromCollection(certificadosAssinatura, "Certificados Digitais",
                                                                 "Selecione o Certificado Digital para uso no aplicativo", X509SelectionFlag.SingleSelection);
-                    if (collection3.Count == 0)
+                    if (certificadosEscolhidos.Count == 0)
                     {
                         certificado.Reset();
                         Console.WriteLine("Nenhum certificado válido foi encontrado com o número de série informado: " + NroSerie);
                     }
                     else
                     {
-                        certificado = collection3[0];
+                        certificado = certificadosEscolhidos[0];
                     }
                 }
                 else
                 {
-                    X509Certificate2Collection collection3 = collection2.Find(X509FindType.FindBySerialNumber, NroSerie, true);
-                    if (collection3.Count == 0)
+                    X509Certificate2Collection certificadosEncontrados = certificadosAssinatura.Find(X509FindType.FindBySerialNumber, NroSerie, true);
+                    if (certificadosEncontrados.Count == 0)
                     {
                         certificado.Reset();
                         Console.WriteLine("Nenhum certificado válido foi encontrado com o número de série informado: " + NroSerie);
                     }
                     else
                     {
-                        certificado = collection3[0];
+                        certificado = certificadosEncontrados[0];
                     }
                 }
                 store.Close();
