@@ -2,7 +2,6 @@ using System.Security.Cryptography;
 using System.Security.Cryptography.Xml;
 using System.Security.Cryptography.X509Certificates;
 using System.Xml;
-using System.Windows.Forms;
 using System.Text.RegularExpressions;
 using System.Text;
 using System;
